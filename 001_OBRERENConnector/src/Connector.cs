@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.Management;
 using System.Security.Principal;
@@ -48,7 +49,7 @@ namespace OBRERENConnector
         {
             if (websocket != null) websocket.Dispose();
 
-            websocket = new WebSocket($"wss://ba.connector.example:8444/?t=a&id={getOfflineInstallId()}");
+            websocket = new WebSocket($"{ConfigurationManager.AppSettings["ServerAddress"]}?t=a&id={getOfflineInstallId()}");
             websocket.AutoSendPingInterval = 10;// выставляет обмен ping pong сообщениями каждые N секунд
             websocket.EnableAutoSendPing = true; // вкл отправлку сообщений ping   
             websocket.Opened += Websocket_Opened;
@@ -81,6 +82,11 @@ namespace OBRERENConnector
 
         private void Websocket_Opened(object sender, EventArgs e)
         {
+        }
+
+        private void Websocket_MessageReceived(object sender, MessageReceivedEventArgs e)
+        {
+            websocket.Send(fb.Query(e.Message));
         }
 
         protected override void OnStop()

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Configuration.Install;
 using System.Data;
 using System.Diagnostics;
@@ -91,7 +92,7 @@ namespace SolmeVio
         /// </summary>
         private void AuthUserAsync()
         {
-            var request = WebRequest.Create("https://auth.example:8443/japp/api.php?action=checkapp");
+            var request = WebRequest.Create(ConfigurationManager.AppSettings["AuthAddress"]);
             request.Method = "POST";
             // Each value is escaped so that "&" or "=" in a login or password cannot split the
             // form fields.
