@@ -11,8 +11,8 @@ namespace Tests
         // The service as ServiceBase drives it: OnStart when the host starts it, OnStop at SIGTERM.
         class HostedConnector : Connector
         {
-            public void Start() { OnStart(new string[0]); }
-            public void Stop() { OnStop(); }
+            public void StartAsHost() { OnStart(new string[0]); }
+            public void StopAsHost() { OnStop(); }
         }
 
         static void WriteFdbConfig()
@@ -44,7 +44,7 @@ namespace Tests
             var connector = new HostedConnector();
             using (var server = StandIn.Server("ConnectorServer", sql))
             {
-                connector.Start();
+                connector.StartAsHost();
                 server.WaitFor("t=a id=" + StandIn.MachineId);
                 server.WaitFor("\"NAME\": \"Ivanov\"");
                 server.WaitFor("{\"state\":\"error\"}");
@@ -53,7 +53,7 @@ namespace Tests
             {
                 server.WaitFor("t=a id=" + StandIn.MachineId);
                 server.WaitFor("\"NAME\": \"Ivanov\"");
-                connector.Stop();
+                connector.StopAsHost();
                 server.WaitFor("closed");
             }
         }

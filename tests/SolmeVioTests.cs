@@ -22,21 +22,22 @@ namespace Tests
         // Clicks the button as a user does and closes each message box it shows; returns their captions.
         static List<string> Click(Form form, string button)
         {
-            var captions = new List<string>();
+            var boxes = new List<Form>();
             using (var timer = new Timer { Interval = 200 })
             {
+                // A closed box stays among the open forms until its window is destroyed.
                 timer.Tick += (s, e) =>
                 {
-                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f != form && f.Visible && !boxes.Contains(f)).ToList())
                     {
-                        captions.Add(box.Text);
+                        boxes.Add(box);
                         box.Close();
                     }
                 };
                 timer.Start();
                 ((Button)form.Controls[button]).PerformClick();
             }
-            return captions;
+            return boxes.Select(box => box.Text).ToList();
         }
 
         [Fact]

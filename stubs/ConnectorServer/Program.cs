@@ -16,7 +16,7 @@ app.Map("/", async (HttpContext context) =>
     // Stopping the stand-in drops the link, as a server going away does.
     var stop = app.Lifetime.ApplicationStopping;
     // The next whole message, or null once the connector closes the link.
-    async Task<string?> Receive()
+    async Task<string> Receive()
     {
         var message = new MemoryStream();
         WebSocketReceiveResult part;
@@ -28,7 +28,7 @@ app.Map("/", async (HttpContext context) =>
         } while (!part.EndOfMessage);
         return Encoding.UTF8.GetString(message.ToArray());
     }
-    string? answer = "";
+    string answer = "";
     foreach (var sql in File.ReadAllLines(args[0]).Where(line => line.Trim() != ""))
     {
         await socket.SendAsync(Encoding.UTF8.GetBytes(sql), WebSocketMessageType.Text, true, stop);
