@@ -15,15 +15,10 @@ namespace Tests
             public void StopAsHost() { OnStop(); }
         }
 
-        static void WriteFdbConfig()
-        {
-            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fdb.config"), StandIn.Database);
-        }
-
         [Fact]
         public void FireBirdAnswersRowsWithColumnNamesOrError()
         {
-            WriteFdbConfig();
+            File.WriteAllText(StandIn.FdbConfig, StandIn.Database);
             var fb = new FireBird();
             fb.Сonnect();
             var rows = JArray.Parse(fb.Query("select ID, NAME from PATIENTS order by ID"));
@@ -40,7 +35,7 @@ namespace Tests
         {
             var sql = Path.GetTempFileName();
             File.WriteAllLines(sql, new[] { "select NAME from PATIENTS where ID = 1", "select nothing from nowhere" });
-            WriteFdbConfig();
+            File.WriteAllText(StandIn.FdbConfig, StandIn.Database);
             var connector = new HostedConnector();
             using (var server = StandIn.Server("ConnectorServer", sql))
             {

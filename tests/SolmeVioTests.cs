@@ -9,8 +9,6 @@ namespace Tests
 {
     public class SolmeVioTests
     {
-        static readonly string FdbConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fdb.config");
-
         static SolmeVio.SolmeVio Open(string connString)
         {
             var form = new SolmeVio.SolmeVio();
@@ -60,7 +58,7 @@ namespace Tests
         [Fact]
         public void SaveWritesFdbConfigOnlyAfterTheServerSignsIn()
         {
-            File.Delete(FdbConfig);
+            File.Delete(StandIn.FdbConfig);
             using (var server = StandIn.Server("AuthServer", "doctor:secret"))
             {
                 var form = Open(StandIn.Database);
@@ -69,12 +67,12 @@ namespace Tests
                 form.Controls["pwd"].Text = "wrong";
                 Assert.Equal(new[] { "Ошибка авторизации" }, Click(form, "auth"));
                 server.WaitFor("uid=doctor id=" + StandIn.MachineId);
-                Assert.False(File.Exists(FdbConfig));
+                Assert.False(File.Exists(StandIn.FdbConfig));
                 Assert.True(form.Controls["lgn"].Enabled && form.Controls["pwd"].Enabled);
 
                 form.Controls["pwd"].Text = "secret";
                 Click(form, "auth");
-                Assert.Equal(StandIn.Database, File.ReadAllText(FdbConfig));
+                Assert.Equal(StandIn.Database, File.ReadAllText(StandIn.FdbConfig));
                 Assert.True(form.IsDisposed);
             }
         }
