@@ -91,6 +91,7 @@ namespace OBRERENConnector
 
         protected override void OnStop()
         {
+            websocket.Closed -= Websocket_Closed;
             websocket.Close();
         }
 

@@ -23,13 +23,16 @@ namespace OBRERENConnector
         {
             try
             {
-                var cmd = conn.CreateCommand();
-                cmd.CommandText = text;
-                var reader = cmd.ExecuteReader();
-                var rows = Serialize(reader);
-                var serialize = JsonConvert.SerializeObject(rows, Newtonsoft.Json.Formatting.Indented);
-                reader.Dispose();
-                return serialize;
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = text;
+                    using (var reader = cmd.ExecuteReader())
+                    {
+                        var rows = Serialize(reader);
+                        var serialize = JsonConvert.SerializeObject(rows, Newtonsoft.Json.Formatting.Indented);
+                        return serialize;
+                    }
+                }
             }
             catch
             {

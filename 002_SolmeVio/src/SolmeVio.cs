@@ -63,6 +63,7 @@ namespace SolmeVio
                 {
                     MessageBox.Show("Ошибка соединения с базой");
                 }
+                FC.Dispose();
             }
             catch (Exception ex)
             {
