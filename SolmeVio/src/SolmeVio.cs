@@ -77,11 +77,11 @@ namespace SolmeVio
         /// </summary>
         private static string getOfflineInstallId()
         {
-            var searcher = new ManagementScope(@"\\.\ROOT\cimv2");
-            searcher.Connect();
+            var scope = new ManagementScope(@"\\.\ROOT\cimv2");
+            scope.Connect();
             var query = new ObjectQuery("SELECT OfflineInstallationId FROM SoftwareLicensingProduct");
-            var searcher2 = new ManagementObjectSearcher(searcher, query);
-            foreach (var item in searcher2.Get())
+            var searcher = new ManagementObjectSearcher(scope, query);
+            foreach (var item in searcher.Get())
             {
                 if (item["OfflineInstallationId"] != null) return item["OfflineInstallationId"].ToString();
             }
