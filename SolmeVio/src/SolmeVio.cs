@@ -38,7 +38,7 @@ namespace SolmeVio
             // The service is stopped first and only started again after a successful login, so
             // after a rejected login it stays stopped.
             StopOBREREN();
-            AuthUserAsync();
+            AuthUser();
         }
 
         private void CheckFDB_Click(object sender, EventArgs e)
@@ -91,7 +91,7 @@ namespace SolmeVio
         /// <summary>
         /// Runs synchronously on the UI thread, so the form waits for the server's answer.
         /// </summary>
-        private void AuthUserAsync()
+        private void AuthUser()
         {
             var request = WebRequest.Create(ConfigurationManager.AppSettings["AuthAddress"]);
             request.Method = "POST";
