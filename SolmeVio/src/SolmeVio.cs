@@ -108,9 +108,9 @@ namespace SolmeVio
             }
             var response = request.GetResponse();
             var jsonReaded = "";
-            using (var streamReader = response.GetResponseStream())
-            using (var streamText = new StreamReader(streamReader))
-                jsonReaded += streamText.ReadToEnd();
+            using (var responseStream = response.GetResponseStream())
+            using (var streamReader = new StreamReader(responseStream))
+                jsonReaded += streamReader.ReadToEnd();
             response.Close();
             dynamic jsonMap = JsonConvert.DeserializeObject(jsonReaded);
             // Any state other than "success" shows the error and leaves the fields editable.
