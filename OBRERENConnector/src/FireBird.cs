@@ -29,8 +29,7 @@ namespace OBRERENConnector
                     using (var reader = cmd.ExecuteReader())
                     {
                         var rows = Serialize(reader);
-                        var serialize = JsonConvert.SerializeObject(rows, Newtonsoft.Json.Formatting.Indented);
-                        return serialize;
+                        return JsonConvert.SerializeObject(rows, Newtonsoft.Json.Formatting.Indented);
                     }
                 }
             }
